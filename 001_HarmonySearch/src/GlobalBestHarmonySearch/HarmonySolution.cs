@@ -123,9 +123,7 @@ namespace HarmonySearch.GlobalBestHarmonySearch
                 xmlDocument.XmlResolver = null;
                 xmlDocument.Load(Constants.SaveDirectory + "\\GHSPrueba.xml");
                 var xmlElementIteracion = xmlDocument.CreateElement("iteracion");
-                // Appended iterations use the attribute "iterationValue", while the first one
-                // written uses "iteracionValue".
-                var xmlAttributeIteration = xmlDocument.CreateAttribute("iterationValue");
+                var xmlAttributeIteration = xmlDocument.CreateAttribute("iteracionValue");
                 xmlAttributeIteration.Value = ciclo.ToString();
 
                 xmlElementIteracion.Attributes.Append(xmlAttributeIteration);

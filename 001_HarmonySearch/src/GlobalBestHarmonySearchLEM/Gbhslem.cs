@@ -34,12 +34,12 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
 
             Directory.CreateDirectory(Constants.SaveDirectory+@"\"+nombreFuncion);
 
-            // The checked path has an extra literal "nombreFuncion" folder, so it differs from the
-            // file written below; that file is overwritten by the StreamWriter anyway.
-            if (File.Exists(Constants.SaveDirectory + @"\"+nombreFuncion + @"\nombreFuncion\" 
+            // An old CSV is deleted first, so a run that fails before the write leaves no stale
+            // results behind.
+            if (File.Exists(Constants.SaveDirectory + @"\"+nombreFuncion + @"\" 
                 + "GHSLEMPrueba.csv"))
             {
-                File.Delete(Constants.SaveDirectory + @"\" + nombreFuncion + @"\nombreFuncion\" 
+                File.Delete(Constants.SaveDirectory + @"\" + nombreFuncion + @"\" 
                     + "GHSLEMPrueba.csv");
             }
 

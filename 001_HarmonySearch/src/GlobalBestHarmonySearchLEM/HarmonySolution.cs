@@ -70,9 +70,8 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
                     var rand = Constants.Rand.Next() % Constants.Hms;
                     Variables[i] = memoriaArmonica[rand].GetVariables(i);
 
-                    // Compares the schedule against the fixed Par: with ParGn this holds once the
-                    // iteration passes about 30%.
-                    if (Constants.Par < par)
+                    // Fires with probability par: the fixed Par or the ParGn schedule.
+                    if (Constants.Rand.NextDouble() <= par)
                     {
                         // Copies from a random dimension of the best vector, not necessarily
                         // dimension i.
@@ -208,9 +207,7 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
                 document.XmlResolver = null;
                 document.Load(Constants.SaveDirectory + "\\GHSLEMPrueba.xml");
                 var iteracion = document.CreateElement("iteracion");
-                // Later iterations use the attribute name "iterationValue", while the first one
-                // uses "iteracionValue".
-                var iteracionAtributo = document.CreateAttribute("iterationValue");
+                var iteracionAtributo = document.CreateAttribute("iteracionValue");
                 iteracionAtributo.Value = ciclo.ToString();
                 iteracion.Attributes.Append(iteracionAtributo);
                 document.DocumentElement?.AppendChild(iteracion);

@@ -80,7 +80,7 @@ namespace HarmonySearch.HarmonySearch
                 document.XmlResolver = null;
                 document.Load(Constants.SaveDirectory + "\\HSPrueba.xml");
                 var iteracion = document.CreateElement("iteracion");
-                var iteracionAtributo = document.CreateAttribute("iterationValue");
+                var iteracionAtributo = document.CreateAttribute("iteracionValue");
                 iteracionAtributo.Value = ciclo.ToString();
                 iteracion.Attributes.Append(iteracionAtributo);
                 document.DocumentElement?.AppendChild(iteracion);

@@ -111,7 +111,7 @@ namespace HarmonySearch.ImprovedHarmonySearch
                 xmlDocument.XmlResolver = null;
                 xmlDocument.Load(Constants.SaveDirectory + "\\IHSPrueba.xml");
                 var xmlElementIteracion = xmlDocument.CreateElement("iteracion");
-                var xmlAttributeIteration = xmlDocument.CreateAttribute("iterationValue");
+                var xmlAttributeIteration = xmlDocument.CreateAttribute("iteracionValue");
                 xmlAttributeIteration.Value = ciclo.ToString();
 
                 xmlElementIteracion.Attributes.Append(xmlAttributeIteration);
