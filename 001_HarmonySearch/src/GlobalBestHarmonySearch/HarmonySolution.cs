@@ -158,10 +158,10 @@ namespace HarmonySearch.GlobalBestHarmonySearch
                     xmlDocument.Save(Constants.SaveDirectory + "\\GHSPrueba.xml");
 
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    // A failed save is reported through the return string instead of being thrown.
-                    return "Ocurrio un error";
+                    // Run discards the returned string, so a failed save is thrown.
+                    throw new IOException("Ocurrio un error", e);
                 }
 
             }

@@ -233,9 +233,9 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
                 {
                     document.Save(Constants.SaveDirectory + "\\GHSLEMPrueba.xml");
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    return "Ocurrio un error";
+                    throw new System.IO.IOException("Ocurrio un error", e);
                 }
             }
 

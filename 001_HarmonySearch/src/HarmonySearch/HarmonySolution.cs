@@ -108,9 +108,9 @@ namespace HarmonySearch.HarmonySearch
                 {
                     document.Save(Constants.SaveDirectory + "\\HSPrueba.xml");
                 }
-                catch (System.Exception)
+                catch (System.Exception e)
                 {
-                    return "Ocurrio un error";
+                    throw new System.IO.IOException("Ocurrio un error", e);
                 }
             }
 

@@ -146,10 +146,10 @@ namespace HarmonySearch.ImprovedHarmonySearch
                     xmlDocument.Save(Constants.SaveDirectory + "\\IHSPrueba.xml");
 
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    // Save errors become a returned message, and the caller carries on.
-                    return "Ocurrio un error";
+                    // Run discards the returned string, so a failed save is thrown.
+                    throw new IOException("Ocurrio un error", e);
                 }
 
             }
