@@ -24,8 +24,8 @@ namespace HarmonySearch.GlobalBestHarmonySearch
             var parGn = ParGn(ciclo);
             for (var i = 0; i < Constants.NumberOfDimensions; i++)
             {
-                var Pr = Constants.Rand.NextDouble();
-                if (Pr <= Constants.Hmcr) //memoria armónica
+                var pr = Constants.Rand.NextDouble();
+                if (pr <= Constants.Hmcr) //memoria armónica
                 {
                     // Rand.Next() is non-negative, so the modulo always gives an index in [0,
                     // Hms).
@@ -105,9 +105,9 @@ namespace HarmonySearch.GlobalBestHarmonySearch
                 textWriter.WriteEndAttribute();
                 var index = 1;
 
-                foreach (HarmonySolutionArray HarmonySolutionArray in memoriaArmonica)
+                foreach (var solutionArray in memoriaArmonica)
                 {
-                    WriteVector(textWriter, index, HarmonySolutionArray);
+                    WriteVector(textWriter, index, solutionArray);
                     index++;
                 }
                 textWriter.WriteEndElement(); // End Etiqueta iteracion

@@ -136,11 +136,11 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
             var tablaInformacion = new List<HV>();
             //Omitiendo que el trabajo es de minimizacion
 
-            foreach (var memoriaArmonica in hm)
+            foreach (var armonia in hm)
             {
                 var newHv = new HV();
 
-                var varParciales = memoriaArmonica.Variables;
+                var varParciales = armonia.Variables;
                 foreach (var t in varParciales)
                 {
                     var temp = t;
@@ -149,7 +149,7 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
                 }
                 // Fitness is appended as the last attribute so the sort can rank vectors, then
                 // removed after sorting.
-                newHv.Atributos.Add(memoriaArmonica.Fitness);
+                newHv.Atributos.Add(armonia.Fitness);
                 tablaInformacion.Add(newHv);
             }
             tablaInformacion.Sort();

@@ -24,7 +24,7 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
 
         private void ImproviseHarmony(HarmonySolutionArray[] memoriaArmonica, int ciclo, List<Rule> reglas, params object[] args)
         {
-            var bestPositionn = BestPosition(memoriaArmonica);
+            var bestPosition = BestPosition(memoriaArmonica);
             var par = 0.0;
             var res = 0.0;
             // With no args, Rcr keeps its current value and Par grows linearly with the iteration.
@@ -75,7 +75,7 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
                     {
                         // Copies from a random dimension of the best vector, not necessarily
                         // dimension i.
-                        Variables[i] = memoriaArmonica[bestPositionn].GetVariables(Constants.Rand.Next(0, Constants.NumberOfDimensions));
+                        Variables[i] = memoriaArmonica[bestPosition].GetVariables(Constants.Rand.Next(0, Constants.NumberOfDimensions));
                         if (Variables[i] < Constants.LimiteInferior) Variables[i] = Constants.LimiteInferior;
                         if (Variables[i] > Constants.LimiteSuperior) Variables[i] = Constants.LimiteSuperior;
                     }
@@ -128,16 +128,16 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
 
         public int BestPosition(HarmonySolutionArray[] memoriaArmonica)
         {
-            var worst = memoriaArmonica[0].Fitness;
-            var worstPosition = 0;
+            var best = memoriaArmonica[0].Fitness;
+            var bestPosition = 0;
 
             for (var i = 1; i < Constants.Hms; i++)
             {
-                if (worst <= memoriaArmonica[i].Fitness) continue;
-                worst = memoriaArmonica[i].Fitness;
-                worstPosition = i;
+                if (best <= memoriaArmonica[i].Fitness) continue;
+                best = memoriaArmonica[i].Fitness;
+                bestPosition = i;
             }
-            return worstPosition;
+            return bestPosition;
         }
 
         private static double ParGn(int ciclo)

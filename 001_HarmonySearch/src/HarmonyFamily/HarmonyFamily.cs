@@ -41,21 +41,20 @@ namespace HarmonySearch.HarmonyFamily
         }
 
         /// <summary>
-        /// Returns the index of the lowest fitness; the variable names say worst but it tracks the
-        /// minimum.
+        /// Returns the index of the lowest fitness.
         /// </summary>
         public int BestPosition()
         {
-            var worst = Hm[0].Fitness;
-            var worstPosition = 0;
+            var best = Hm[0].Fitness;
+            var bestPosition = 0;
 
             for (var i = 1; i < Constants.Hms; i++)
             {
-                if (worst <= Hm[i].Fitness) continue;
-                worst = Hm[i].Fitness;
-                worstPosition = i;
+                if (best <= Hm[i].Fitness) continue;
+                best = Hm[i].Fitness;
+                bestPosition = i;
             }
-            return worstPosition;
+            return bestPosition;
         }
 
     }

@@ -12,7 +12,7 @@ namespace HarmonySearch.ImprovedHarmonySearch
         public override void Improvise(HarmonySolutionArray[] memoriaArmonica, int ciclo, Function funcion)
         {
             // Evaluation follows improvisation so the fitness describes the new variables.
-            ImproviseHamony(ciclo, memoriaArmonica);
+            ImproviseHarmony(ciclo, memoriaArmonica);
             EvaluateFunction(funcion);
         }
       
@@ -33,7 +33,7 @@ namespace HarmonySearch.ImprovedHarmonySearch
             return bwGn;
         }
 
-        private void ImproviseHamony(int ciclo,HarmonySolutionArray[] memoriaArmonica)
+        private void ImproviseHarmony(int ciclo,HarmonySolutionArray[] memoriaArmonica)
         {
             // Both rates depend only on the cycle, so they are computed once for all dimensions.
             var parGn = ParGn(ciclo);
@@ -91,9 +91,9 @@ namespace HarmonySearch.ImprovedHarmonySearch
                 textWriter.WriteEndAttribute();
                 var index = 1;
 
-                foreach (HarmonySolutionArray HarmonySolutionArray in memoriaArmonica)
+                foreach (var solutionArray in memoriaArmonica)
                 {
-                    WriteVector(textWriter, index, HarmonySolutionArray);
+                    WriteVector(textWriter, index, solutionArray);
                     index++;
                 }
                 textWriter.WriteEndElement(); // End Etiqueta iteracion
