@@ -86,8 +86,7 @@ namespace HarmonySearch.GlobalBestHarmonySearch
         private static double ParGn(int ciclo)
         {
             // Se calcula la frecuencia de ajuste.
-            var parGn = Constants.ParMin + ((Constants.ParMax - Constants.ParMin) / Constants.Ni) * ciclo;
-            return parGn;
+            return Constants.ParMin + ((Constants.ParMax - Constants.ParMin) / Constants.Ni) * ciclo;
         }
 
         public override string ToString(int ciclo, HarmonySolutionArray[] memoriaArmonica, Function function)

@@ -116,9 +116,8 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
             var conjuntoAtributos = new List<int>(); 
 
 
-            var cont = 0;
             for(var i = 0; i < Constants.NumberOfDimensions;i++)
-                conjuntoAtributos.Add(cont++);
+                conjuntoAtributos.Add(i);
 
             lem.GenerateFullRule(tablaInformacionHV, conjuntoAtributos, rules);
 
@@ -140,12 +139,9 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
             {
                 var newHv = new HV();
 
-                var varParciales = armonia.Variables;
-                foreach (var t in varParciales)
+                foreach (var t in armonia.Variables)
                 {
-                    var temp = t;
-
-                    newHv.Atributos.Add(temp);
+                    newHv.Atributos.Add(t);
                 }
                 // Fitness is appended as the last attribute so the sort can rank vectors, then
                 // removed after sorting.

@@ -13,7 +13,7 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
         /// Decay rate so that exp(_c*Ni) equals 1/9; the exponential schedule falls from BwMax
         /// toward BwMax/9 over the run.
         /// </summary>
-        private readonly double _c = Math.Log(0.11111111111111112) / Constants.Ni;
+        private readonly double _c = Math.Log(0.1/0.9) / Constants.Ni;
 
         public override void Improvise(HarmonySolutionArray[] memoriaArmonica, int ciclo, List<Rule> reglas, Function function, params object[] args)
         {
@@ -116,9 +116,8 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
         /// </summary>
         public double GenerarConReglas(Rule regla)
         {
-            var randomGenerator = regla.RuleMinValue
+            return regla.RuleMinValue
                        + (regla.RuleMaxValue - regla.RuleMinValue) * Constants.Rand.NextDouble();
-            return randomGenerator;
         }
 
         public Rule EncuentraPosicionReal(List<Rule> reglas, int posBuscada)
@@ -144,29 +143,24 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
         {
             // Linear from ParMin at cycle 0 to ParMax at cycle Ni; for example with Ni = 50000 and
             // cycle 25000 this gives 0.5.
-            var parCambiante = Constants.ParMin + (Constants.ParMax - Constants.ParMin)/Constants.Ni*ciclo;
-            return parCambiante;
+            return Constants.ParMin + (Constants.ParMax - Constants.ParMin)/Constants.Ni*ciclo;
         }
 
         private static double FuncionLinealInversa(int ciclo)
         {
             // Runs from 0.9 at cycle 0 down to 0.1 at cycle Ni.
-            var var = (0.8*(double.Parse(Constants.Ni.ToString()) - double.Parse(ciclo.ToString())))/
-                      double.Parse(Constants.Ni.ToString()) + 0.1;
-            return var;
+            return (0.8*(Constants.Ni - ciclo))/Constants.Ni + 0.1;
         }
 
         private static double FuncionLineal(int ciclo)
         {
             // Runs from 0.1 at cycle 0 up to 0.9 at cycle Ni.
-            var var = (0.8*(double.Parse(ciclo.ToString())/double.Parse(Constants.Ni.ToString()))) + 0.1;
-            return var;
+            return (0.8*((double) ciclo/Constants.Ni)) + 0.1;
         }
 
         private double FuncionExponencial(int ciclo)
         {
-            var res = Constants.BwMax*Math.Exp(_c*(ciclo + 1));
-            return res;
+            return Constants.BwMax*Math.Exp(_c*(ciclo + 1));
         }
 
         /// <summary>
@@ -192,7 +186,7 @@ namespace HarmonySearch.GlobalBestHarmonySearchLEM
                 {
                     WriteVector(textWriter, contHarmony,solutionArray);
                     contHarmony++;
-                };
+                }
                 
                 textWriter.WriteEndElement();
                 textWriter.WriteEndElement();

@@ -37,9 +37,8 @@ namespace HarmonySearch.HarmonyFamily
         {
             // Uniform draw in [LimiteInferior, LimiteSuperior), using the bounds last set by
             // EvaluateFunction.
-            var randomGenerator = Constants.LimiteInferior
+            _variables[posicionVectorVariables] = Constants.LimiteInferior
                                   + (Constants.LimiteSuperior - Constants.LimiteInferior) * Constants.Rand.NextDouble();
-            _variables[posicionVectorVariables] = randomGenerator;
         }
 
         public virtual void Improvise(HarmonySolutionArray[] memoriaArmonica, int ciclo, Function function)

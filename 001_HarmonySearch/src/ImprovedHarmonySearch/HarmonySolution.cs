@@ -20,8 +20,7 @@ namespace HarmonySearch.ImprovedHarmonySearch
         {
             // The adjust probability goes linearly from ParMin toward ParMax, reaching ParMax when
             // ciclo equals Ni.
-            var parGn = Constants.ParMin + ((Constants.ParMax - Constants.ParMin)/ Constants.Ni)*ciclo;
-            return parGn;
+            return Constants.ParMin + ((Constants.ParMax - Constants.ParMin)/ Constants.Ni)*ciclo;
         }
 
         private static double BwGn(int ciclo)
@@ -29,8 +28,7 @@ namespace HarmonySearch.ImprovedHarmonySearch
             // Exponential decay of bandwidth: BwMax at cycle 0 and BwMin at cycle Ni. Example:
             // BwMax 1, BwMin 0.0001, Ni 100 gives about 0.01 at cycle 50.
             var fraccion = Math.Log(Constants.BwMin/Constants.BwMax)/Constants.Ni;
-            var bwGn = Constants.BwMax*Math.Exp(fraccion*ciclo);
-            return bwGn;
+            return Constants.BwMax*Math.Exp(fraccion*ciclo);
         }
 
         private void ImproviseHarmony(int ciclo,HarmonySolutionArray[] memoriaArmonica)
